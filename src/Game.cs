@@ -165,8 +165,8 @@ public class Game : MonoBehaviour
             rows[r].fadeBlock.SetActive(false);
             rows[r].fallingObject.SetActive(false);
 
-            // Starts at 15 and skips indices past the column length; index 0 is never hidden.
-            for (int b= 15; b > 0; b--)
+            // Starts at 15 and skips indices past the column length.
+            for (int b= 15; b >= 0; b--)
             {
                 if(b < rows[r].blockObjects.Length)
                 {

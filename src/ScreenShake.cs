@@ -12,7 +12,6 @@ public class ScreenShake : MonoBehaviour
 
     public void ShakeScreenRandom(float forceAmount)
     {
-        // 0 falls through every branch, so about 1 call in 100 adds no force.
         int decided = Random.Range(0, 100);
 
         if(decided > 75)
@@ -27,7 +26,7 @@ public class ScreenShake : MonoBehaviour
         {
             currentForce += new Vector3(0f, forceAmount, 0f);
         }
-        else if(decided > 0)
+        else
         {
             currentForce += new Vector3(0f, -forceAmount, 0f);
         }

@@ -178,14 +178,14 @@ public class JobTests
         Assert.Equal(game.player.playerObject.transform.position.y - 1f, game.player.explodeObject.transform.position.y);
         Assert.False(game.player.playerObject.activeSelf);
 
-        Frames(7);
+        Frames(8);
         Assert.Equal(1, game.audioSources[3].playCount);
         Assert.False(game.rows[0].blockObjects[1].activeSelf);
         Assert.True(game.rows[1].blockObjects[1].activeSelf);
 
-        Frames(120);
+        Frames(140);
         Assert.Equal(16, game.audioSources[3].playCount);
-        Assert.All(game.rows, row => Assert.False(row.blockObjects[7].activeSelf));
+        Assert.All(game.rows, row => Assert.DoesNotContain(row.blockObjects, block => block.activeSelf));
         Assert.Equal("Menu", SceneManager.activeScene);
         Frames(1);
         Assert.Equal(score.ToString("N0"), Scenes.menu.bestScore.text);
@@ -227,9 +227,11 @@ public class JobTests
         Frames(100);
         Assert.Equal(0f, shake.transform.localPosition.x, 0.001f);
 
+        // Seed 146 draws 0 first: the lowest roll pushes the camera down.
+        UnityEngine.Random.InitState(146);
         shake.ShakeScreenRandom(1f);
         Frames(1);
-        Vector3 offset = shake.transform.localPosition;
-        Assert.True(Math.Max(Math.Abs(offset.x), Math.Abs(offset.y)) > 0.1f && Math.Min(Math.Abs(offset.x), Math.Abs(offset.y)) < 0.001f);
+        Assert.True(shake.transform.localPosition.y < -0.1f);
+        Assert.Equal(0f, shake.transform.localPosition.x, 0.001f);
     }
 }

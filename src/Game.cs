@@ -144,7 +144,7 @@ public class Game : MonoBehaviour
     {
         int nextRow = GetRandomRow();
 
-        rows[nextRow].fadeBlock.gameObject.SetActive(true);
+        rows[nextRow].fadeBlock.SetActive(true);
         fallColour = colours[UnityEngine.Random.Range(0, colours.Length)];
         SetColour(rows[nextRow].fallingObject, fallColour);
         SetColour(rows[nextRow].fadeBlock, new Color(fallColour.r, fallColour.g, fallColour.b, 0.4f));
@@ -236,7 +236,7 @@ public class Game : MonoBehaviour
         
         // fallingBlockTime was just reset, so this places the block at the top of its path (-4).
         row.fallingObject.transform.localPosition = new Vector3(0, Mathf.Lerp(-4f, -1f, row.fallingBlockTime), 0);
-        row.fallingObject.gameObject.SetActive(true);
+        row.fallingObject.SetActive(true);
     }
     #endregion
     //------------------------------------------------------------------------------
@@ -334,8 +334,8 @@ public class Game : MonoBehaviour
                             IncreaseRow(r);
                         }
                         row.isFallingBlock = false;
-                        row.fallingObject.gameObject.SetActive(false);
-                        row.fadeBlock.gameObject.SetActive(false);
+                        row.fallingObject.SetActive(false);
+                        row.fadeBlock.SetActive(false);
 
                         // Each landed drop queues exactly one new drop, keeping a single block in
                         // flight.

@@ -147,7 +147,6 @@ namespace UnityEngine
         readonly List<Component> components = new List<Component>();
 
         public bool activeSelf { get; private set; } = true;
-        public GameObject gameObject => this;
 
         public void SetActive(bool value) => activeSelf = value;
 

@@ -6,9 +6,9 @@ using Xunit;
 // The stand-in's state is static, so the tests run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-public class JobTests
+public class ScriptsTests
 {
-    public JobTests()
+    public ScriptsTests()
     {
         Scenes.Register();
         PlayerPrefs.DeleteAll();

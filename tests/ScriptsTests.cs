@@ -86,6 +86,8 @@ public class ScriptsTests
 
         Game.Row target = Array.Find(game.rows, row => row.fadeBlock.activeSelf);
         Assert.Equal(0.4f, Colour(target.fadeBlock).a);
+        Color older = Colour(target.blockObjects[0]);
+        Color dropped = Colour(target.fallingObject);
         Frames(25);
         Assert.True(target.fallingObject.activeSelf);
         Assert.Equal(1, target.currentLength);
@@ -93,29 +95,24 @@ public class ScriptsTests
         Frames(20);
         Assert.Equal(2, target.currentLength);
         Assert.True(target.blockObjects[1].activeSelf);
+        Assert.Equal(new[] { dropped, older }, new[] { Colour(target.blockObjects[0]), Colour(target.blockObjects[1]) });
         Assert.Equal(1, game.audioSources[2].playCount);
         Assert.NotEqual(Vector3.zero, game.screenShake.transform.localPosition);
         Assert.Single(game.rows, row => row.fadeBlock.activeSelf);
     }
 
     [Fact]
-    public void ALandingPushesItsColourInAtBlockZeroAndAFullColumnTakesNoMore()
+    public void AFullColumnTakesNoMoreAndTheNextDropIsQueued()
     {
         Load("Game");
         Frames(1);
         Game game = Scenes.game;
-        Game.Row target = Array.Find(game.rows, row => row.fadeBlock.activeSelf);
-        Color older = Colour(target.blockObjects[0]);
-        Color dropped = Colour(target.fallingObject);
+        int target = Array.FindIndex(game.rows, row => row.fadeBlock.activeSelf);
+        game.rows[target].currentLength = game.rows[target].blockObjects.Length;
+        game.player.currentRow = (target + 8) % game.rows.Length;
         Frames(45);
-        Assert.Equal(new[] { dropped, older }, new[] { Colour(target.blockObjects[0]), Colour(target.blockObjects[1]) });
-
-        int next = Array.FindIndex(game.rows, row => row.fadeBlock.activeSelf);
-        game.rows[next].currentLength = 8;
-        game.player.currentRow = (next + 8) % 16;
-        Frames(45);
-        Assert.Equal(8, game.rows[next].currentLength);
-        Assert.Equal(1, game.audioSources[2].playCount);
+        Assert.Equal(game.rows[target].blockObjects.Length, game.rows[target].currentLength);
+        Assert.Equal(0, game.audioSources[2].playCount);
         Assert.Single(game.rows, row => row.fadeBlock.activeSelf);
     }
 
